@@ -1,0 +1,37 @@
+using System;
+using System.Data;
+using Dapper;
+
+
+
+
+namespace IxdaFen.ParcelManagement.DataAccess.Handlers
+{
+    /// <summary>
+    /// store date format in db
+    /// </summary>
+    internal class DateTimeTypeHandler : SqlMapper.TypeHandler<DateTime>
+    {
+        /// <summary>
+        /// set value from clr to db
+        /// </summary>
+        /// <param name="parameter"></param>
+        /// <param name="value"></param>
+        public override void SetValue(IDbDataParameter parameter, DateTime value)
+        {
+            parameter.Value = (value - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
+        /// <summary>
+        /// records from db to record
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public override DateTime Parse(object value)
+        {
+            DateTime data = DateTime.Parse(value.ToString());
+
+            return data;
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using IxdaFen.ParcelManagement.DataAccess.Handlers;
+using IxdaFen.ParcelManagement.Helpers;
+using Dapper;
+using System;
+using System.Data.Common;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.IO;
+using System.Data.SQLite;
+using Serilog;
+using IxdaFen.ParcelManagement.Entities;
+using ILogger = Serilog.ILogger;
+
+namespace IxdaFen.ParcelManagement.DataAccess.Controller
+{
+    public class ParcelManagementSqLiteRepository : IParcelManagementSqLiteRepository
+    {
+        private static ILogger Logger => Log.Logger.ForContext<ParcelManagementSqLiteRepository>();
+
+        static ParcelManagementSqLiteRepository()
+        {
+            SqlMapper.AddTypeHandler(new DateTimeTypeHandler());
+            SqlMapper.AddTypeHandler(new GuidTypeHandler());
+            SqlMapper.AddTypeHandler(new GuidNullTypeHandler());
+        }
+
+        private ReaderWriterLockSlim _readerWriterLock = new ReaderWriterLockSlim();
+
+        public static SQLiteConnection GetConnection(bool checkStructure = false)
+        {
+            try
+            {
+                if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "ParcelsManagement_DBSQLite.db")))
+                    DbCreator.CheckDb("ParcelsManagement_DBSQLite.db");
+
+                if (checkStructure)
+                    DbCreator.CheckComplianceDb("ParcelsManagement_DBSQLite.db");
+
+                if (string.IsNullOrWhiteSpace(Path.GetDirectoryName("ParcelsManagement_DBSQLite.db")))
+                {
+                    return new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, "ParcelsManagement_DBSQLite.db") + "\"");
+                }
+
+                return new SQLiteConnection("Data Source=\"" + "ParcelsManagement_DBSQLite.db" + "\"");
+            }
+            catch (Exception exception)
+            {
+                Logger.Here().Error(exception, exception.Message);
+
+                throw new Exception("Can't access database. Database connection string is empty.\r\n " + (exception.InnerException?.Message ?? exception.Message)); ;
+            }
+        }
+
+        public Task ValidateDb()
+        {
+            try
+            {
+                _readerWriterLock.EnterReadLock();
+
+                GetConnection(true);
+
+                return Task.FromResult(true);
+            }
+            finally
+            {
+                _readerWriterLock.ExitReadLock();
+            }
+        }
+
+        public async Task<TModel> GetOneAsync<TModel>(string query, object? parameters = default)
+        {
+            try
+            {
+                _readerWriterLock.EnterReadLock();
+
+                using var connection = GetConnection();
+                await connection.OpenAsync();
+
+                var row = await connection.QueryFirstOrDefaultAsync<TModel>(query, parameters);
+
+                return row;
+            }
+            finally
+            {
+                _readerWriterLock.ExitReadLock();
+            }
+        }
+
+        public async Task<IEnumerable<TModel>> GetManyAsync<TModel>(string query, object? parameters = default)
+        {
+            try
+            {
+                _readerWriterLock.EnterReadLock();
+
+                using var connection = GetConnection();
+                await connection.OpenAsync();
+
+                var row = await connection.QueryAsync<TModel>(query, parameters);
+
+                return row;
+            }
+            finally
+            {
+                _readerWriterLock.ExitReadLock();
+            }
+        }
+
+        public async Task<int> ExecuteNonQueryAsync(string query, object? parameters = default)
+        {
+            try
+            {
+                _readerWriterLock.EnterWriteLock();
+
+                using var connection = GetConnection();
+                await connection.OpenAsync();
+
+                var row = await connection.ExecuteAsync(query, parameters);
+
+                return row;
+            }
+            finally
+            {
+                _readerWriterLock.ExitWriteLock();
+            }
+        }
+
+        public async Task<bool> ExecuteNonQueryBoolAsync(string query, object? parameters = default)
+        {
+            try
+            {
+                _readerWriterLock.EnterWriteLock();
+
+                using var connection = GetConnection();
+                await connection.OpenAsync();
+
+                var row = await connection.ExecuteAsync(query, parameters);
+
+                return row >= 1;
+            }
+            finally
+            {
+                _readerWriterLock.ExitWriteLock();
+            }
+        }
+    }
+}

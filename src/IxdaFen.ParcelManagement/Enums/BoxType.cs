@@ -1,0 +1,11 @@
+namespace IxdaFen.ParcelManagement.Enums
+{
+    public enum BoxType
+    {
+        Default,
+        Fridge,
+        WithLighting,
+        FridgeWithLighting,
+        Freezer,
+    }
+}
