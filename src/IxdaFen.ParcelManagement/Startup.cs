@@ -1,6 +1,8 @@
 using System;
 using IxdaFen.ParcelManagement.DataAccess.Controller;
 using IxdaFen.ParcelManagement.Helpers;
+using IxdaFen.ParcelManagement.Interfaces;
+using IxdaFen.ParcelManagement.Services;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
@@ -26,6 +28,10 @@ namespace IxdaFen.ParcelManagement
 			services.AddSingleton<ParcelItemStatusHistoryDataController>();
 			services.AddSingleton<ScannedCodesHistoryDataController>();
 			services.AddSingleton<OfflineOpenBoxHistoryDataController>();
+			services.AddSingleton<IParcelService, ParcelService>();
+			services.AddSingleton<IScannedCodesHistoryService, ScannedCodesHistoryService>();
+			services.AddSingleton<IOfflineOpenBoxHistoryService, OfflineOpenBoxHistoryService>();
+			services.AddSingleton<IParcelItemStatusHistoryService, ParcelItemStatusHistoryService>();
 			return services;
 		}
 		
