@@ -39,10 +39,10 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 
                 if (string.IsNullOrWhiteSpace(Path.GetDirectoryName("ParcelsManagement_DBSQLite.db")))
                 {
-                    return new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, "ParcelsManagement_DBSQLite.db") + "\"");
+                    return new SQLiteConnection("Data Source=\"" + Path.Combine(AppContext.BaseDirectory, "ParcelsManagement_DBSQLite.db") + "\";Foreign Keys=False");
                 }
 
-                return new SQLiteConnection("Data Source=\"" + "ParcelsManagement_DBSQLite.db" + "\"");
+                return new SQLiteConnection("Data Source=\"" + "ParcelsManagement_DBSQLite.db" + "\";Foreign Keys=False");
             }
             catch (Exception exception)
             {
