@@ -38,4 +38,23 @@ public class DeleteTests
         Assert.True(await parcelService.DeleteAllParcels());
         Assert.Empty(await parcelService.GetAllParcels());
     }
+
+    [Fact]
+    public async Task DeleteFinishedParcels_RemovesParcelsWhoseItemsAreAllCanceledOrReceived()
+    {
+        using var provider = await TestHost.StartAsync();
+        var parcelService = provider.GetRequiredService<IParcelService>();
+        var finished = TestHost.NewParcel("F1", "C1", Received, Canceled);
+        Assert.True(await parcelService.CreateParcel(finished));
+        Assert.True(await parcelService.CreateParcel(TestHost.NewParcel("F2", "C2", Received, ReadyToPickUp)));
+        Assert.True(await parcelService.CreateParcel(TestHost.NewParcel("F3", "C3", ReadyToPickUp)));
+        Assert.True(await parcelService.CreateParcelBase(TestHost.NewParcel("F4", "C4")));
+
+        Assert.True(await parcelService.DeleteFinishedParcels());
+
+        var left = (await parcelService.GetAllParcels()).OrderBy(p => p.ParcelNumber).ToList();
+        Assert.Equal(new[] { "F2", "F3", "F4" }, left.Select(p => p.ParcelNumber));
+        Assert.Equal(new[] { ReadyToPickUp }, left[0].ParcelItems.Select(i => i.Status));
+        Assert.Null(await parcelService.GetParcelItemByBoxId(finished.ParcelItems[0].BoxId));
+    }
 }

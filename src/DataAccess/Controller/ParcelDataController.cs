@@ -182,12 +182,12 @@ public class ParcelDataController
         try
         {
             var sql = $@"
-                    DELETE FROM ParcelItems 
-                    WHERE Status={ParcelItemStatusEnum.Canceled} OR 
-                          Status={ParcelItemStatusEnum.Received};
                     DELETE FROM Parcels WHERE 
-                          Status={ParcelItemStatusEnum.Canceled} OR 
-                          Status={ParcelItemStatusEnum.Received};
+                          Id IN (SELECT ParcelId FROM ParcelItems) AND 
+                          Id NOT IN (SELECT ParcelId FROM ParcelItems WHERE Status NOT IN ({(int)ParcelItemStatusEnum.Canceled}, {(int)ParcelItemStatusEnum.Received}));
+                    DELETE FROM ParcelItems 
+                    WHERE Status={(int)ParcelItemStatusEnum.Canceled} OR 
+                          Status={(int)ParcelItemStatusEnum.Received};
                 ";
 
             return _parcelManagementSqLiteRepository.ExecuteNonQueryBoolAsync(sql, null);
