@@ -28,7 +28,7 @@ public class ChangedParcelsDataController
         {
             var paramCollection = new DynamicParameters();
             paramCollection.Add("@Id", parcel.Id.ToString());
-            paramCollection.Add("@ParcelId", parcel.ParcelId);
+            paramCollection.Add("@ParcelId", parcel.ParcelId.ToString());
             paramCollection.Add("@IsSync", parcel.IsSync);
             paramCollection.Add("@CreatedAt", parcel.CreatedAt);
             paramCollection.Add("@UpdatedAt", parcel.UpdatedAt);
