@@ -25,7 +25,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             SqlMapper.AddTypeHandler(new GuidNullTypeHandler());
         }
 
-        private ReaderWriterLockSlim _readerWriterLock = new ReaderWriterLockSlim();
+        private SemaphoreSlim _databaseLock = new SemaphoreSlim(1, 1);
 
         public static SQLiteConnection GetConnection(bool checkStructure = false)
         {
@@ -56,7 +56,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
         {
             try
             {
-                _readerWriterLock.EnterReadLock();
+                _databaseLock.Wait();
 
                 GetConnection(true);
 
@@ -64,7 +64,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             }
             finally
             {
-                _readerWriterLock.ExitReadLock();
+                _databaseLock.Release();
             }
         }
 
@@ -72,7 +72,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
         {
             try
             {
-                _readerWriterLock.EnterReadLock();
+                await _databaseLock.WaitAsync();
 
                 using var connection = GetConnection();
                 await connection.OpenAsync();
@@ -83,7 +83,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             }
             finally
             {
-                _readerWriterLock.ExitReadLock();
+                _databaseLock.Release();
             }
         }
 
@@ -91,7 +91,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
         {
             try
             {
-                _readerWriterLock.EnterReadLock();
+                await _databaseLock.WaitAsync();
 
                 using var connection = GetConnection();
                 await connection.OpenAsync();
@@ -102,7 +102,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             }
             finally
             {
-                _readerWriterLock.ExitReadLock();
+                _databaseLock.Release();
             }
         }
 
@@ -110,7 +110,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
         {
             try
             {
-                _readerWriterLock.EnterWriteLock();
+                await _databaseLock.WaitAsync();
 
                 using var connection = GetConnection();
                 await connection.OpenAsync();
@@ -121,7 +121,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             }
             finally
             {
-                _readerWriterLock.ExitWriteLock();
+                _databaseLock.Release();
             }
         }
 
@@ -129,7 +129,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
         {
             try
             {
-                _readerWriterLock.EnterWriteLock();
+                await _databaseLock.WaitAsync();
 
                 using var connection = GetConnection();
                 await connection.OpenAsync();
@@ -140,7 +140,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             }
             finally
             {
-                _readerWriterLock.ExitWriteLock();
+                _databaseLock.Release();
             }
         }
     }
