@@ -1,3 +1,4 @@
+using IxdaFen.ParcelManagement.DataAccess.Controller;
 using IxdaFen.ParcelManagement.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -43,6 +44,11 @@ public class ParcelServiceTests
 
         var itemByBox = await parcelService.GetParcelItemByBoxId(item.BoxId);
         Assert.Equal((item.Id, parcel.Id, item.StackId, Received), (itemByBox.Id, itemByBox.ParcelId, itemByBox.StackId, itemByBox.Status));
+
+        // Dates stored as seconds since 1970, as DateTimeTypeHandler writes them, read back as dates.
+        var repository = provider.GetRequiredService<IParcelManagementSqLiteRepository>();
+        await repository.ExecuteNonQueryAsync("UPDATE Parcels SET CreatedAt = @Seconds", new { Seconds = 1796983200.5 });
+        Assert.Equal(new DateTime(2026, 12, 11, 10, 0, 0, 500), Assert.Single(await parcelService.GetAllParcels()).CreatedAt);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Dapper;
 
 
@@ -29,7 +30,9 @@ namespace IxdaFen.ParcelManagement.DataAccess.Handlers
         /// <returns></returns>
         public override DateTime Parse(object value)
         {
-            DateTime data = DateTime.Parse(value.ToString());
+            DateTime data = double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds)
+                ? new DateTime(1970, 1, 1).AddSeconds(seconds)
+                : DateTime.Parse(value.ToString());
 
             return data;
         }
