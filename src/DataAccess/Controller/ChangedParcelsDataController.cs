@@ -44,7 +44,7 @@ public class ChangedParcelsDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -81,7 +81,7 @@ public class ChangedParcelsDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -101,7 +101,7 @@ public class ChangedParcelsDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -124,7 +124,7 @@ public class ChangedParcelsDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -147,8 +147,7 @@ public class ChangedParcelsDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(LoggerHelper.Here(Logger))
-                .Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }

@@ -49,7 +49,7 @@ public class OfflineOpenBoxHistoryDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -70,7 +70,7 @@ public class OfflineOpenBoxHistoryDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -95,7 +95,7 @@ public class OfflineOpenBoxHistoryDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -119,8 +119,7 @@ public class OfflineOpenBoxHistoryDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(LoggerHelper.Here(Logger))
-                .Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }
@@ -146,7 +145,7 @@ public class OfflineOpenBoxHistoryDataController
         }
         catch (Exception e)
         {
-            LoggerHelper.Here(Logger).Error(e, e.Message);
+            Logger.Here().Error(e, e.Message);
             throw;
         }
     }

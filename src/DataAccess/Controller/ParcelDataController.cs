@@ -172,7 +172,7 @@ public class ParcelDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }
@@ -194,7 +194,7 @@ public class ParcelDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }
@@ -212,7 +212,7 @@ public class ParcelDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }
@@ -237,7 +237,7 @@ public class ParcelDataController
         }
         catch (Exception exception)
         {
-            Logger.Here().Here().Error(exception, exception.Message);
+            Logger.Here().Error(exception, exception.Message);
             throw;
         }
     }

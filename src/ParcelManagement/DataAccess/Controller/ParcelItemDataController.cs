@@ -139,7 +139,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 			}
 			catch (Exception ex)
 			{
-				Logger.Here().Here().Error(ex, ex.Message);
+				Logger.Here().Error(ex, ex.Message);
 				throw;
 			}
 		}
@@ -158,7 +158,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 			}
 			catch (Exception ex)
 			{
-				Logger.Here().Here().Error(ex, ex.Message);
+				Logger.Here().Error(ex, ex.Message);
 				throw;
 			}
 		}

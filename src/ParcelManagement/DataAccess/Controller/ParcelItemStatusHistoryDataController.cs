@@ -94,7 +94,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 			}
 			catch (Exception ex)
 			{
-				Logger.Here().Here().Error(ex, ex.Message);
+				Logger.Here().Error(ex, ex.Message);
 				throw;
 			}
 		}
@@ -113,7 +113,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 			}
 			catch (Exception ex)
 			{
-				Logger.Here().Here().Error(ex, ex.Message);
+				Logger.Here().Error(ex, ex.Message);
 				throw;
 			}
 		}
