@@ -21,7 +21,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Handlers
         {
             bool result = Guid.TryParse((string)value, out Guid guidValue);
 
-            return result ? (Guid?)guidValue : null;
+            return result ? guidValue : null;
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Handlers
         /// <param name="value"></param>
         public override void SetValue(IDbDataParameter parameter, Guid value)
         {
-            parameter.Value = (value).ToString();
+            parameter.Value = value.ToString();
         }
 
         /// <summary>

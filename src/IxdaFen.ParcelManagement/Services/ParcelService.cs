@@ -493,7 +493,7 @@ public class ParcelService : IParcelService
             
             parcel.ParcelItems = (List<ParcelItem>)parcelItems;
             
-            var hasAnyNotReadyParcelItem = parcel.ParcelItems!.All(item => item.Status is ParcelItemStatusEnum.ReadyToPickUp);
+            var hasAnyNotReadyParcelItem = parcel.ParcelItems.All(item => item.Status is ParcelItemStatusEnum.ReadyToPickUp);
             return hasAnyNotReadyParcelItem ? parcel : null;
         }
         catch (Exception e)

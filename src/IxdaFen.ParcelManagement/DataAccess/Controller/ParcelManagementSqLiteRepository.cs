@@ -48,7 +48,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
             {
                 Logger.Here().Error(exception, exception.Message);
 
-                throw new Exception("Can't access database. Database connection string is empty.\r\n " + (exception.InnerException?.Message ?? exception.Message)); ;
+                throw new Exception("Can't access database. Database connection string is empty.\r\n " + (exception.InnerException?.Message ?? exception.Message));
             }
         }
 

@@ -23,7 +23,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 			{
 				var parameters = new DynamicParameters();
 				parameters.Add("@Id", Guid.NewGuid().ToString());
-				parameters.Add("@ParcelId", parcelItemStatusHistory.ParcelId!.ToString());
+				parameters.Add("@ParcelId", parcelItemStatusHistory.ParcelId.ToString());
 				parameters.Add("@ParcelItemId", parcelItemStatusHistory.ParcelItemId.ToString());
 				parameters.Add("@BoxId", parcelItemStatusHistory.BoxId.ToString());
 				parameters.Add("@Status", parcelItemStatusHistory.Status);
