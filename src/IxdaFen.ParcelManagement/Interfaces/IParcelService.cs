@@ -21,9 +21,9 @@ namespace IxdaFen.ParcelManagement.Interfaces
         Task<bool> DeleteSyncedParcels(IEnumerable<Parcel> parcels);
         Task<bool> DeleteSyncedParcels(IEnumerable<ParcelHistoryExt> parcels);
         Task<bool> DeleteAllParcels();
-        Task<bool> UpdateParcelItem(ParcelItem parcel);
+        Task<bool> UpdateParcelItem(ParcelItem parcelItem);
         Task<ParcelItem> GetParcelItemByBoxId(Guid boxId);
-        Task<bool> MarkAsChangedParcel(ChangedParcelModel parcelItem);
+        Task<bool> MarkAsChangedParcel(ChangedParcelModel changedParcel);
         Task<IEnumerable<Parcel>> GetAllChangedParcels();
         Task<IEnumerable<ParcelHistoryExt>> GetAllChangedParcelsWithParcelItemStatusHistory();
         Task<IEnumerable<ParcelScanedCodeHistory>> GetAllChangedParcelsWithScanedCodeHistory();

@@ -44,13 +44,13 @@ namespace IxdaFen.ParcelManagement.Services
 			}
 		}
 
-		public async Task<IEnumerable<OfflineOpenBoxHistoryModel>> GetByParcelId(Guid boxId)
+		public async Task<IEnumerable<OfflineOpenBoxHistoryModel>> GetByParcelId(Guid parcelId)
 		{
 			try
 			{
-				var scannedCodesHistory = await _offlineOpenBoxHistoryDataController.GetNotSyncByParcelIdAsync(boxId);
+				var offlineOpenBoxHistory = await _offlineOpenBoxHistoryDataController.GetNotSyncByParcelIdAsync(parcelId);
 
-				return scannedCodesHistory;
+				return offlineOpenBoxHistory;
 			}
 			catch (Exception e)
 			{

@@ -48,9 +48,9 @@ namespace IxdaFen.ParcelManagement.Services
 		{
 			try
 			{
-				var scannedCodesHistory = await _parcelItemStatusHistoryDataController.GetByParcelIdAsync(parcelId);
+				var parcelItemStatusHistory = await _parcelItemStatusHistoryDataController.GetByParcelIdAsync(parcelId);
 
-				return scannedCodesHistory;
+				return parcelItemStatusHistory;
 			}
 			catch (Exception e)
 			{

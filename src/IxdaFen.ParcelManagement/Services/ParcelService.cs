@@ -140,8 +140,8 @@ public class ParcelService : IParcelService
 
             foreach (var parcel in parcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
-                parcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
+                parcel.ParcelItems = (List<ParcelItem>)parcelItems;
             }
             
             return parcels;
@@ -161,11 +161,11 @@ public class ParcelService : IParcelService
             if(parcel == null)
                 return null;
             
-            var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
+            var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
 
-            if (parcelItem == null || !parcelItem.Any()) return parcel;
+            if (parcelItems == null || !parcelItems.Any()) return parcel;
             
-            parcel.ParcelItems = (List<ParcelItem>)parcelItem;
+            parcel.ParcelItems = (List<ParcelItem>)parcelItems;
 
             return parcel;
         }
@@ -187,8 +187,8 @@ public class ParcelService : IParcelService
             
             foreach (var parcel in parcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
-                parcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
+                parcel.ParcelItems = (List<ParcelItem>)parcelItems;
             }
             
             return parcels;
@@ -306,11 +306,11 @@ public class ParcelService : IParcelService
         }
     }
 
-    public async Task<bool> MarkAsChangedParcel(ChangedParcelModel parcelItem)
+    public async Task<bool> MarkAsChangedParcel(ChangedParcelModel changedParcel)
     {
         try
         {
-            var res = await _changedParcelsDataController.InsertOrUpdateAsync(parcelItem);
+            var res = await _changedParcelsDataController.InsertOrUpdateAsync(changedParcel);
             return res;
         }
         catch (Exception e)
@@ -331,8 +331,8 @@ public class ParcelService : IParcelService
             
             foreach (var parcel in parcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
-                parcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(parcel.Id);
+                parcel.ParcelItems = (List<ParcelItem>)parcelItems;
             }
             
             return parcels;
@@ -357,8 +357,8 @@ public class ParcelService : IParcelService
             
             foreach (var changedParcel in changedParcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
-                changedParcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
+                changedParcel.ParcelItems = (List<ParcelItem>)parcelItems;
                 var parcelItemHistory = await _parcelItemStatusHistoryDataController.GetByParcelIdAsync(changedParcel.Id);
                 
                 var parcel = new ParcelHistoryExt()
@@ -392,8 +392,8 @@ public class ParcelService : IParcelService
             
             foreach (var changedParcel in changedParcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
-                changedParcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
+                changedParcel.ParcelItems = (List<ParcelItem>)parcelItems;
                 var scannedCodesHistory = await _scannedCodesHistoryDataController.GetNotSyncByParcelIdAsync(changedParcel.Id);
                 
                 var parcel = new ParcelScanedCodeHistory()
@@ -427,8 +427,8 @@ public class ParcelService : IParcelService
             
             foreach (var changedParcel in changedParcels)
             {
-                var parcelItem = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
-                changedParcel.ParcelItems = (List<ParcelItem>)parcelItem;
+                var parcelItems = await _parcelItemDataController.GetByParcelIdAsync(changedParcel.Id);
+                changedParcel.ParcelItems = (List<ParcelItem>)parcelItems;
                 var offlineOpenBoxHistory = await _offlineOpenBoxHistoryDataController.GetNotSyncByParcelIdAsync(changedParcel.Id);
                 
                 var parcel = new ParcelOpenBoxHistory()
@@ -493,8 +493,8 @@ public class ParcelService : IParcelService
             
             parcel.ParcelItems = (List<ParcelItem>)parcelItems;
             
-            var hasAnyNotReadyParcelItem = parcel.ParcelItems.All(item => item.Status is ParcelItemStatusEnum.ReadyToPickUp);
-            return hasAnyNotReadyParcelItem ? parcel : null;
+            var areAllParcelItemsReady = parcel.ParcelItems.All(item => item.Status is ParcelItemStatusEnum.ReadyToPickUp);
+            return areAllParcelItemsReady ? parcel : null;
         }
         catch (Exception e)
         {

@@ -33,11 +33,11 @@ public class ScannedCodesHistoryService : IScannedCodesHistoryService
         }
     }
 
-    public async Task<IEnumerable<ScannedCodesHistoryModel>?> GetByParcelId(Guid boxId)
+    public async Task<IEnumerable<ScannedCodesHistoryModel>?> GetByParcelId(Guid parcelId)
     {
         try
         {
-            var scannedCodesHistory = await _scannedCodesHistoryDataController.GetNotSyncByParcelIdAsync(boxId);
+            var scannedCodesHistory = await _scannedCodesHistoryDataController.GetNotSyncByParcelIdAsync(parcelId);
             return scannedCodesHistory;
         }
         catch (Exception e)

@@ -96,9 +96,9 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
                 using var connection = GetConnection();
                 await connection.OpenAsync();
 
-                var row = await connection.QueryAsync<TModel>(query, parameters);
+                var rows = await connection.QueryAsync<TModel>(query, parameters);
 
-                return row;
+                return rows;
             }
             finally
             {
@@ -115,9 +115,9 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
                 using var connection = GetConnection();
                 await connection.OpenAsync();
 
-                var row = await connection.ExecuteAsync(query, parameters);
+                var affectedRows = await connection.ExecuteAsync(query, parameters);
 
-                return row;
+                return affectedRows;
             }
             finally
             {
@@ -134,9 +134,9 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
                 using var connection = GetConnection();
                 await connection.OpenAsync();
 
-                var row = await connection.ExecuteAsync(query, parameters);
+                var affectedRows = await connection.ExecuteAsync(query, parameters);
 
-                return row >= 1;
+                return affectedRows >= 1;
             }
             finally
             {

@@ -80,12 +80,12 @@ namespace IxdaFen.ParcelManagement.DataAccess.Controller
 
 		}
 
-		public Task<bool> DeleteById(Guid parcelItemId)
+		public Task<bool> DeleteById(Guid id)
 		{
 			try
 			{
 				var parameters = new DynamicParameters();
-				parameters.Add("@Id", parcelItemId.ToString());
+				parameters.Add("@Id", id.ToString());
 
 				return _parcelManagementSqLiteRepository.ExecuteNonQueryBoolAsync(@"
                     DELETE FROM ParcelItemStatusHistory
