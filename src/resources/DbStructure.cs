@@ -116,8 +116,7 @@ namespace IxdaFen.ParcelManagement.DataAccess
         {
             Assembly thisAssembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(thisAssembly.Location);
-            string fileVersion = fileVersionInfo.FileVersion;
-            return fileVersion;
+            return fileVersionInfo.FileVersion;
         }
 
         /// <summary>

@@ -30,11 +30,9 @@ namespace IxdaFen.ParcelManagement.DataAccess.Handlers
         /// <returns></returns>
         public override DateTime Parse(object value)
         {
-            DateTime data = double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds)
+            return double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds)
                 ? new DateTime(1970, 1, 1).AddSeconds(seconds)
                 : DateTime.Parse(value.ToString());
-
-            return data;
         }
     }
 }

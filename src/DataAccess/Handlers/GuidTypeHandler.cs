@@ -29,8 +29,7 @@ namespace IxdaFen.ParcelManagement.DataAccess.Handlers
         /// <returns></returns>
         public override Guid Parse(object value)
         {
-            Guid data = new Guid(value.ToString());
-            return data;
+            return new Guid(value.ToString());
         }
     }
 }

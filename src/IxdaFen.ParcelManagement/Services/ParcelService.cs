@@ -262,7 +262,7 @@ public class ParcelService : IParcelService
         {
             foreach (var parcel in parcels)
             {
-                var isDeleted = await _parcelDataController.DeleteParcelByIdAsync(parcel.Id);
+                await _parcelDataController.DeleteParcelByIdAsync(parcel.Id);
             }
             
             return true;
@@ -280,7 +280,7 @@ public class ParcelService : IParcelService
         {
             foreach (var parcel in parcels)
             {
-                var isDeleted = await _parcelDataController.DeleteParcelByIdAsync(parcel.Parcel.Id);
+                await _parcelDataController.DeleteParcelByIdAsync(parcel.Parcel.Id);
             }
             
             return true;
