@@ -144,7 +144,15 @@ public class ParcelDataController
             var parameters = new DynamicParameters();
             parameters.Add("@BoxId", boxId.ToString());
 
-            var query = "\r\n                    SELECT \r\n\t                    p.* \r\n                    FROM Parcels p \r\n                    WHERE P.Id=(SELECT \r\n\t\t \t\t                    pli.ParcelId \r\n\t\t\t                    FROM ParcelItems pli\r\n\t\t\t                    WHERE BoxId=$BoxId)\r\n                ";
+            var query = @"
+                    SELECT 
+	                    p.* 
+                    FROM Parcels p 
+                    WHERE P.Id=(SELECT 
+		 		                    pli.ParcelId 
+			                    FROM ParcelItems pli
+			                    WHERE BoxId=$BoxId)
+                ";
 
             return _parcelManagementSqLiteRepository.GetOneAsync<Parcel>(query, parameters);
         }
