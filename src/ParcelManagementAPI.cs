@@ -296,15 +296,20 @@ namespace IxdaFen.ParcelManagement.DataAccess
             else
                 cnn = new SQLiteConnection("Data Source=\"" + dataBaseFile + "\"");
 
-            cnn.Open();
+            try
+            {
+                cnn.Open();
 
-            Logger.Here().Information("Create Schema Database Start");
+                Logger.Here().Information("Create Schema Database Start");
 
-            cnn.Execute(DbStructure.SchemaQuery);
-            cnn.Execute(DbStructure.InsertVersionInTable);
-
-            cnn.Close();
-            cnn.Dispose();
+                cnn.Execute(DbStructure.SchemaQuery);
+                cnn.Execute(DbStructure.InsertVersionInTable);
+            }
+            finally
+            {
+                cnn.Close();
+                cnn.Dispose();
+            }
         }
 
         /// <summary>
